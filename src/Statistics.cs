@@ -115,6 +115,7 @@ namespace StatData_Daily
         /// <param name="endTime">结束日期</param>
         private void UpdateHistory(DateTime begTime, DateTime endTime)
         {
+            err = new ErrLog();
             try
             {
 
@@ -1155,6 +1156,12 @@ namespace StatData_Daily
         {
             DateTime time = DateTime.Now.AddDays(-1);
             Statistics test = new Statistics();
+            // With a begin and an end date, only the history update runs over that range.
+            if (args.Length == 2)
+            {
+                test.UpdateHistory(DateTime.Parse(args[0]), DateTime.Parse(args[1]));
+                return;
+            }
             test.DataStatistics(time);
             test.BufferRecord(time);
         }
