@@ -10,9 +10,7 @@ namespace StatData_Daily.Tests
     /// </summary>
     public class DailyRunTests
     {
-        static readonly DateTime Yesterday = Db.Today.AddDays(-1);
-        static readonly DateTime DayBefore = Db.Today.AddDays(-2);
-        static readonly string Timing = "Msg_Timing_" + Yesterday.ToString("yyyyMMdd");
+        static readonly string Timing = "Msg_Timing_" + Db.Yesterday.ToString("yyyyMMdd");
 
         [Fact]
         public void DailyRun_WritesOneRowPerVehicleWithTheDaysIncrements()
@@ -22,19 +20,19 @@ namespace StatData_Daily.Tests
             Db.AddVehicle(1, 2.0);
             Db.AddVehicle(2, 3.0);
             Db.AddVehicle(3, null);
-            Db.AddStat(1, DayBefore, 5, 98, null);
-            Db.AddStat(2, DayBefore, 5, 1242, 1500);
-            Db.AddStat(3, DayBefore, 5, 50, 300);
-            Db.Query("insert into " + Timing + " values (1, $1, 1, 100), (1, $2, 0, 104)", Yesterday.AddHours(8), Yesterday.AddHours(12));
-            Db.AddDaily(1, 2, Yesterday, Yesterday.AddHours(12), 1247, 1510);
-            Db.AddDaily(2, 2, Yesterday, Yesterday.AddHours(23), 1250.5, 1520);
+            Db.AddStat(1, Db.TwoDaysAgo, 5, 98, null);
+            Db.AddStat(2, Db.TwoDaysAgo, 5, 1242, 1500);
+            Db.AddStat(3, Db.TwoDaysAgo, 5, 50, 300);
+            Db.Query("insert into " + Timing + " values (1, $1, 1, 100), (1, $2, 0, 104)", Db.Yesterday.AddHours(8), Db.Yesterday.AddHours(12));
+            Db.AddDaily(1, 2, Db.Yesterday, Db.Yesterday.AddHours(12), 1247, 1510);
+            Db.AddDaily(2, 2, Db.Yesterday, Db.Yesterday.AddHours(23), 1250.5, 1520);
             Db.Query("update StatData_Daily set SDD_P1Dst_1 = 10 where SDD_Vcl_ID = 2");
-            Db.Query("insert into Msg_Pressure (MsgP_ID, MsgP_Vcl_ID, MsgP_Date, MsgP_P1Dst_1) values (1, 2, $1, 15)", Yesterday);
+            Db.Query("insert into Msg_Pressure (MsgP_ID, MsgP_Vcl_ID, MsgP_Date, MsgP_P1Dst_1) values (1, 2, $1, 15)", Db.Yesterday);
 
             Db.Run();
             Db.Run();
 
-            DataRow[] rows = Db.Stats(Yesterday);
+            DataRow[] rows = Db.Stats(Db.Yesterday);
             Assert.Equal(new object[] { 1, 2, 3 }, Array.ConvertAll(rows, r => r["SDD_Vcl_ID"]));
             Assert.Equal(new object[] { 1, 1, 0, 6.0, 104.0 }, new object[] { rows[0]["SDD_TimingCM"], rows[0]["SDD_TurnOffCM"], rows[0]["SDD_DailyCM"], rows[0]["SDD_iWorkTime"], rows[0]["SDD_tWorkTime"] });
             // The latest daily message counts against yesterday's stored totals.
@@ -49,16 +47,16 @@ namespace StatData_Daily.Tests
             Db.Reset();
             Db.AddVehicle(1, null);
             // Faults count only with a content other than 8 to 11.
-            Db.Query("insert into Msg_Fault values (1, 1, $1), (2, 1, $2), (3, 1, $3), (4, 1, $4)", Yesterday, Yesterday.AddHours(10), Yesterday.AddHours(11), Db.Today);
+            Db.Query("insert into Msg_Fault values (1, 1, $1), (2, 1, $2), (3, 1, $3), (4, 1, $4)", Db.Yesterday, Db.Yesterday.AddHours(10), Db.Yesterday.AddHours(11), Db.Today);
             Db.Query("insert into Msg_Fault_Content values (1, 1), (2, 8), (2, 11), (3, 9), (3, 2), (4, 1)");
             foreach (string table in new string[] { "Msg_AntiTheft", "Msg_Maintain", "Msg_ResidualFuel", "Msg_LockReport" })
             {
-                Db.Query("insert into " + table + " values (1, $1), (1, $2), (1, $3)", Yesterday, Yesterday.AddHours(23), Db.Today);
+                Db.Query("insert into " + table + " values (1, $1), (1, $2), (1, $3)", Db.Yesterday, Db.Yesterday.AddHours(23), Db.Today);
             }
 
             Db.Run();
 
-            DataRow row = Db.Stat(1, Yesterday);
+            DataRow row = Db.Stat(1, Db.Yesterday);
             Assert.Equal(new object[] { 2, 2, 2, 2, 2 }, new object[] { row["SDD_FaultCM"], row["SDD_AntiTheftCM"], row["SDD_MaintainCM"], row["SDD_ResidualFuelCM"], row["SDD_LockReportCM"] });
         }
 
@@ -67,12 +65,11 @@ namespace StatData_Daily.Tests
         {
             Db.Reset();
             Db.AddVehicle(1, 2.0);
-            Db.Query("insert into " + Timing + " values (1, $1, 1, 100), (1, $2, 0, 103), (1, $3, 1, 106)", Yesterday.AddHours(6), Yesterday.AddHours(9), Yesterday.AddHours(15));
+            Db.Query("insert into " + Timing + " values (1, $1, 1, 100), (1, $2, 0, 103), (1, $3, 1, 106)", Db.Yesterday.AddHours(6), Db.Yesterday.AddHours(9), Db.Yesterday.AddHours(15));
 
             Db.Run();
 
-            DataRow row = Db.Stat(1, Yesterday);
-            Assert.Equal(new object[] { 6.0, 106.0 }, new object[] { row["SDD_iWorkTime"], row["SDD_tWorkTime"] });
+            Assert.Equal(new object[] { 6.0, 106.0 }, Db.WorkTime(1, Db.Yesterday));
         }
 
         [Fact]
@@ -82,15 +79,15 @@ namespace StatData_Daily.Tests
             // 1: 58 hours in a day from Msg_Daily; 2: a negative total, and so a negative day, from Msg_Timing.
             Db.AddVehicle(1, 3.0);
             Db.AddVehicle(2, 2.0);
-            Db.AddStat(1, DayBefore, 5, 1242, null);
-            Db.AddStat(2, DayBefore, 5, 10, null);
-            Db.AddDaily(1, 1, Yesterday, Yesterday.AddHours(23), 1300, null);
-            Db.Query("insert into " + Timing + " values (2, $1, 1, -5)", Yesterday.AddHours(8));
+            Db.AddStat(1, Db.TwoDaysAgo, 5, 1242, null);
+            Db.AddStat(2, Db.TwoDaysAgo, 5, 10, null);
+            Db.AddDaily(1, 1, Db.Yesterday, Db.Yesterday.AddHours(23), 1300, null);
+            Db.Query("insert into " + Timing + " values (2, $1, 1, -5)", Db.Yesterday.AddHours(8));
 
             Db.Run();
 
-            Assert.Equal(new object[] { 0.0, 1300.0 }, new object[] { Db.Stat(1, Yesterday)["SDD_iWorkTime"], Db.Stat(1, Yesterday)["SDD_tWorkTime"] });
-            Assert.Equal(new object[] { 0.0, 0.0 }, new object[] { Db.Stat(2, Yesterday)["SDD_iWorkTime"], Db.Stat(2, Yesterday)["SDD_tWorkTime"] });
+            Assert.Equal(new object[] { 0.0, 1300.0 }, Db.WorkTime(1, Db.Yesterday));
+            Assert.Equal(new object[] { 0.0, 0.0 }, Db.WorkTime(2, Db.Yesterday));
             string log = File.ReadAllText("ExceptionLog.txt");
             Assert.Contains("机号:1 错误的当天工作小时数58", log);
             Assert.Contains("机号:2 错误的当天工作小时数-15", log);

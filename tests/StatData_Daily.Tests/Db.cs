@@ -16,6 +16,9 @@ namespace StatData_Daily.Tests
     static class Db
     {
         public static readonly DateTime Today = DateTime.Today;
+        public static readonly DateTime Yesterday = Today.AddDays(-1);
+        public static readonly DateTime TwoDaysAgo = Today.AddDays(-2);
+        public static readonly DateTime ThreeDaysAgo = Today.AddDays(-3);
 
         static NpgsqlConnection Open()
         {
@@ -93,6 +96,15 @@ namespace StatData_Daily.Tests
         public static DataRow Stat(int vehicle, DateTime date)
         {
             return Query("select * from StatData_Daily where SDD_Vcl_ID = $1 and SDD_Date = $2", vehicle, date).Rows[0];
+        }
+
+        /// <summary>
+        /// The day's work time and the total work time stored for a vehicle.
+        /// </summary>
+        public static object[] WorkTime(int vehicle, DateTime date)
+        {
+            DataRow row = Stat(vehicle, date);
+            return new object[] { row["SDD_iWorkTime"], row["SDD_tWorkTime"] };
         }
 
         /// <summary>
