@@ -71,9 +71,9 @@ namespace StatData_Daily
                 DateTime insert_time = new DateTime();
                 for (int i = 0; i < dtBufferRecord.Rows.Count; i++)
                 {
-                    // This only skips a row when the vehicle is the same as in the row just before
-                    // it. Rows come back ordered by message time, not by vehicle.
-                    if (i > 0 && dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString() == dtBufferRecord.Rows[i - 1]["MsgBR_Vcl_ID"].ToString()) continue;//seqment=0的时候取多次报警的第一次
+                    // Rows come back ordered by message time, not by vehicle, so a row is skipped
+                    // unless it is the vehicle's earliest row anywhere in the table.
+                    if (dtBufferRecord.Select("MsgBR_Vcl_ID = " + dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"], "MsgBR_MsgTime")[0] != dtBufferRecord.Rows[i]) continue;//seqment=0的时候取多次报警的第一次
                     // Type "2" records are dated by the MsgD_Date of the matching Msg_Daily row.
                     // All other types are dated by the record's own message time. Only the date
                     // part is kept, so the rebuild starts at midnight of that day.
@@ -85,8 +85,10 @@ namespace StatData_Daily
                     // Days are rebuilt in forward order, from the day of the delayed message up to
                     // the run day inclusive. Each day's increments are measured against the totals
                     // stored for the previous day. If a day were skipped or done out of order,
-                    // every later day would be measured against stale totals.
-                    while (insert_time <= time)
+                    // every later day would be measured against stale totals, so a day whose
+                    // insert fails ends the rebuild.
+                    bool inserted = true;
+                    while (inserted && insert_time <= time)
                     {
                         //查询之前是否统计过有没有统计的话正常插入。有统计过就删除从报警当天到今天的统计数据
                         ConsoleMessage("删除" + dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"] + "，" + insert_time + "的统计数据");
@@ -95,14 +97,15 @@ namespace StatData_Daily
                         Delete_StatData_Daily(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString()));
                         //插入当天得统计数据
                         ConsoleMessage("插入" + dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"] + "，" + insert_time + "重新统计的数据");
-                        Insert_StatData_Daily(insert_time, Get_Msg_Timing(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_CM(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_Msg_Daily(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_Pressure(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())));
+                        inserted = Insert_StatData_Daily(insert_time, Get_Msg_Timing(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_CM(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_Msg_Daily(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())), Get_Pressure(insert_time, int.Parse(dtBufferRecord.Rows[i]["MsgBR_Vcl_ID"].ToString())));
                         insert_time = insert_time.AddDays(1);
                     }
                     // The record is marked only after every day up to the run day has been
                     // rebuilt. UpdateRcvRecord sets this record to state 1 and sets all other not
                     // yet stamped records of the same vehicle to state 2. One rebuild therefore
-                    // covers every delayed message of that vehicle.
-                    UpdateRcvRecord(dtBufferRecord.Rows[i]["MsgBR_ID"].ToString());
+                    // covers every delayed message of that vehicle. After a failed day the record
+                    // stays unhandled, so the next run rebuilds it again.
+                    if (inserted) UpdateRcvRecord(dtBufferRecord.Rows[i]["MsgBR_ID"].ToString());
                 }
                 ConsoleMessage("重新统计缓存程序执行完毕");
             }
@@ -252,7 +255,7 @@ namespace StatData_Daily
         /// <summary>
         /// 插入统计数据
         /// </summary>
-        private void Insert_StatData_Daily(DateTime time, DataTable table_Timing, DataTable table_CM, DataTable table_Daily, DataTable table_Pressure)
+        private bool Insert_StatData_Daily(DateTime time, DataTable table_Timing, DataTable table_CM, DataTable table_Daily, DataTable table_Pressure)
         {
 
             DataTable dt_StatData_Daily = Get_StatData_Daily_Clone();
@@ -615,14 +618,21 @@ namespace StatData_Daily
             {
                 ConsoleMessage("插入StatData_Daily数据");
                 // Only rows added with Rows.Add are in the Added state, so Update issues INSERTs
-                // only. If it fails, the failure is logged and not retried. The earlier delete has
-                // already removed the day's rows.
+                // only. If it fails, the failure is logged and not retried, and closing the
+                // connection without a commit rolls back the earlier delete of the day's rows.
                 adapter.Update(dt_StatData_Daily);
+                adapter.SelectCommand.Transaction.Commit();
+                return true;
             }
             catch (Exception ex)
             {
                 ConsoleMessage("插入StatData_Daily数据出错:休眠十秒钟");
                 err.ErrMessage("插入StatData_Daily数据出错" + ex.Message);
+                return false;
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
@@ -938,12 +948,18 @@ namespace StatData_Daily
                 try
                 {
                     ConsoleMessage("删除当天统计数据");
+                    // The delete starts a transaction that Insert_StatData_Daily commits, so the
+                    // day's rows stay as they were when the insert fails.
+                    conn.Open();
+                    adapter.SelectCommand.Transaction = conn.BeginTransaction();
                     adapter.Fill(dt);
                     // This leaves the retry loop only once the delete has succeeded.
                     break;
                 }
                 catch (Exception ex)
                 {
+                    // Closing rolls the transaction back; the retry starts a new one.
+                    conn.Close();
                     ConsoleMessage("删除当天统计数据出错:休眠十秒钟");
                     err.ErrMessage("删除当天统计数据出错" + ex.Message);
                     System.Threading.Thread.Sleep(10000);//10秒钟
@@ -1110,8 +1126,14 @@ namespace StatData_Daily
             // ExecuteNonQuery needs an open connection, unlike Fill, which opens and closes a
             // closed connection by itself.
             adapter.SelectCommand.Connection.Open();
-            adapter.SelectCommand.ExecuteNonQuery();
-            adapter.SelectCommand.Connection.Close();
+            try
+            {
+                adapter.SelectCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                adapter.SelectCommand.Connection.Close();
+            }
             com.Parameters.Clear();
             // The shared SelectCommand is disposed here.
             com.Dispose();

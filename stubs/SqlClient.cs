@@ -28,6 +28,29 @@ namespace System.Data.SqlClient
         {
             Npgsql.Close();
         }
+
+        public SqlTransaction BeginTransaction()
+        {
+            return new SqlTransaction(Npgsql.BeginTransaction());
+        }
+    }
+
+    /// <summary>
+    /// Every command on the open connection runs inside it; closing the connection uncommitted rolls it back.
+    /// </summary>
+    public class SqlTransaction
+    {
+        NpgsqlTransaction Npgsql;
+
+        internal SqlTransaction(NpgsqlTransaction transaction)
+        {
+            Npgsql = transaction;
+        }
+
+        public void Commit()
+        {
+            Npgsql.Commit();
+        }
     }
 
     public class SqlParameter
@@ -75,6 +98,7 @@ namespace System.Data.SqlClient
         public string CommandText { get; set; }
         public int CommandTimeout { get; set; } = 30;
         public SqlConnection Connection { get; set; }
+        public SqlTransaction Transaction { get; set; }
         public SqlParameterCollection Parameters { get; } = new SqlParameterCollection();
 
         internal SqlCommand(string commandText, SqlConnection connection)
