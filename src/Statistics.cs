@@ -134,11 +134,8 @@ namespace StatData_Daily
                 adapter.SelectCommand.CommandTimeout = 300;
 
 
-                DataTable table_Timing;
                 DataTable table_Daily;
-                DataTable table_CM;
-                DataTable table_Pressure;
-                DataRow dr_SDD;
+                DataTable table_SDD;
                 DataRow dr_Daily;
                 Double iWorkTime;
                 Double tWorkTime;
@@ -151,10 +148,10 @@ namespace StatData_Daily
                     table_Daily = Get_Msg_DailyForUpdate(begTime);
                     ConsoleMessage("读取统计...");
                     err.ErrMessage("读取统计...");
-                    table_Pressure = Get_SDDForUpdate(begTime);
-                    foreach (DataRow T in table_Pressure.Rows)
+                    table_SDD = Get_SDDForUpdate(begTime);
+                    foreach (DataRow dr_SDD in table_SDD.Rows)
                     {
-                        vehicleID = T["SDD_VCL_ID"].ToString();
+                        vehicleID = dr_SDD["SDD_VCL_ID"].ToString();
                         // Vehicles with no daily row are left untouched and keep the values they
                         // already have.
                         dr_Daily = table_Daily.Rows.Find(vehicleID);
@@ -175,8 +172,8 @@ namespace StatData_Daily
                                 ErrMessage("时间:" + begTime.Date + " 机号:" + vehicleID + " 错误的总工作小时数" + tWorkTime);
                                 tWorkTime = 0;
                             }
-                            T["SDD_tWorkTime"] = tWorkTime;
-                            T["SDD_iWorkTime"] = iWorkTime;
+                            dr_SDD["SDD_tWorkTime"] = tWorkTime;
+                            dr_SDD["SDD_iWorkTime"] = iWorkTime;
                         }
                     }
                     // The builder takes its UPDATE from the select most recently set on the
@@ -185,7 +182,7 @@ namespace StatData_Daily
                     SqlCommandBuilder sqlCommandB = new SqlCommandBuilder(adapter);
                     try
                     {
-                        adapter.Update(table_Pressure);
+                        adapter.Update(table_SDD);
                         ConsoleMessage("更新完毕");
                         err.ErrMessage("更新完毕");
                     }
