@@ -30,9 +30,9 @@ namespace StatData_Daily
             xd.Load("Config.xml");
             XmlNodeList list = xd.SelectNodes("Conn");
             XmlNodeList attlist = list.Item(0).ChildNodes;
-            string conetion = attlist[0].Attributes["Text"].Value;
+            string connectionString = attlist[0].Attributes["Text"].Value;
             xd = null;
-            conn = new SqlConnection(conetion);
+            conn = new SqlConnection(connectionString);
             adapter = new SqlDataAdapter("", conn);
             // Allows up to 300 seconds per query, because these day-wide aggregations run over
             // whole message tables.
@@ -127,9 +127,9 @@ namespace StatData_Daily
                 xd.Load("Config.xml");
                 XmlNodeList list = xd.SelectNodes("Conn");
                 XmlNodeList attlist = list.Item(0).ChildNodes;
-                string conetion = attlist[0].Attributes["Text"].Value;
+                string connectionString = attlist[0].Attributes["Text"].Value;
                 xd = null;
-                conn = new SqlConnection(conetion);
+                conn = new SqlConnection(connectionString);
                 adapter = new SqlDataAdapter("", conn);
                 adapter.SelectCommand.CommandTimeout = 300;
 
@@ -636,15 +636,15 @@ namespace StatData_Daily
         /// <summary>
         /// 错误信息记录文件
         /// </summary>
-        /// <param name="spNumber">错误信息</param>
-        private void ErrMessage(string spNumber)
+        /// <param name="message">错误信息</param>
+        private void ErrMessage(string message)
         {
             try
             {
                 // The log is appended to ExceptionLog.txt, which keeps earlier runs.
                 StreamWriter sw = new StreamWriter("ExceptionLog.txt", true);
 
-                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  " + spNumber);
+                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  " + message);
                 sw.Flush();
                 sw.Close();
             }
@@ -1174,15 +1174,15 @@ namespace StatData_Daily
         static void Main(string[] args)
         {
             DateTime time = DateTime.Now.AddDays(-1);
-            Statistics test = new Statistics();
+            Statistics statistics = new Statistics();
             // With a begin and an end date, only the history update runs over that range.
             if (args.Length == 2)
             {
-                test.UpdateHistory(DateTime.Parse(args[0]), DateTime.Parse(args[1]));
+                statistics.UpdateHistory(DateTime.Parse(args[0]), DateTime.Parse(args[1]));
                 return;
             }
-            test.DataStatistics(time);
-            test.BufferRecord(time);
+            statistics.DataStatistics(time);
+            statistics.BufferRecord(time);
         }
     }
 }
